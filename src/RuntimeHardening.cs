@@ -24,9 +24,10 @@ namespace EngineerOrbitalArchitectPlaytest {
                         // The deadline is checked only between steps, so one long step can still
                         // overrun it.
                         if (expired())
-                            throw new TimeoutException("" +
+                            throw new TimeoutException(
                                 "Orbital Architect startup deadline " +
-                                "exceeded."); IEnumerator current = pending.Peek();
+                                "exceeded.");
+                        IEnumerator current = pending.Peek();
                         moved = current.MoveNext();
                         if (moved) yielded = current.Current;
                         else {
@@ -48,7 +49,7 @@ namespace EngineerOrbitalArchitectPlaytest {
                 // Pending work with no failure means the caller stopped this iterator early, so it
                 // is reported as a cancellation.
                 if (pending.Count > 0 && failure == null)
-                    failure = new OperationCanceledException("" +
+                    failure = new OperationCanceledException(
                         "Orbital Architect startup iterator was cancelled.");
                 while (pending.Count > 0) {
                     // Disposes innermost first and keeps only the first exception.
